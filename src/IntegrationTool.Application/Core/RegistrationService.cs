@@ -19,8 +19,8 @@ namespace Application
 
         public RegistrationService()
         {
-            string secretKey = ConfigurationManager.AppSettings.Get("BackendServicesUsername");
-            string apiUsername = ConfigurationManager.AppSettings.Get("BackendServicesPassword");
+            string secretKey = System.Configuration.ConfigurationManager.AppSettings.Get("BackendServicesUsername");
+            string apiUsername = System.Configuration.ConfigurationManager.AppSettings.Get("BackendServicesPassword");
             string credentials = String.Format("{0}:{1}", secretKey, apiUsername);
             string authorization = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(credentials));
             client = new HttpClient();

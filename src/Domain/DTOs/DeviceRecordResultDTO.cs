@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace Domain.DTOs
+{
+    public class DeviceRecordResultDTO
+    {
+        public bool DeviceReached { get; set; }
+        public List<DeviceRecordDTO> DeviceRecords { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Domain.DTOs
+{
+    public class SyncDeviceModel
+    {
+        public string Unique_device_id { get; set; }
+        public bool IsEncrypted { get; set; }
+    }
+}

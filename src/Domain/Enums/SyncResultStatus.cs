@@ -1,0 +1,8 @@
+namespace Domain.Enums
+{
+    public enum SyncResultStatus
+    {
+        SYNC_SUCCESS,
+        SYNC_ERROR
+    }
+}

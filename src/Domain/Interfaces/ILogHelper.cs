@@ -1,0 +1,12 @@
+using Domain.Helpers;
+using Morpho.MorphoAccess.Maci;
+using System.Collections.Generic;
+
+namespace Domain.Interfaces
+{
+    public interface ILogHelper
+    {
+        List<LocalLogEntry> RetrieveLogs(LocalLogFilterCriteria filter, int device_id, ILogProxy m_maciLogProxy);
+        bool ClearLogs(ILogProxy m_maciLogProxy);
+    }
+}
