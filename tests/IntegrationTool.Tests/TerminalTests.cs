@@ -1,8 +1,12 @@
 using Application;
+using Domain;
+using Domain.DatabaseModels;
 using Domain.DTOs;
 using Domain.DTOs.BiometricFormats;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace IntegrationTool.Tests
@@ -44,6 +48,48 @@ namespace IntegrationTool.Tests
                 Assert.Null(deviceDatabase.GetRecord("11"));
                 Assert.Equal(new[] { "12" }, deviceDatabase.GetAllDeviceUsers(Site.Connection("127.0.0.1")).DeviceRecords.Select(x => x.Identifier));
             }
+        }
+
+        [Fact]
+        public async Task SiteUsersReachTheTerminalAndChangesReplaceTheirRecords()
+        {
+            using (Site site = await Site.Open())
+            {
+                site.SwitchOn("127.0.0.1");
+                int ada = await site.AddUser("Ada", "Byrne");
+                int bo = await site.AddUser("Bo", "Kerr");
+                await site.Database.InsertUpdateUserToken(new UserTokenModel { user_id = ada, is_active = 1, token_type_id = 55, token_data = Encoding.ASCII.GetBytes("face-ada") });
+
+                Assert.True(await site.DeviceDatabase.UpdateTerminalWithExistingUsers(Site.Connection("127.0.0.1")));
+                Assert.Equal(new[] { ada + " Ada face-ada", bo + " Bo " }, Users(site));
+
+                await site.Database.InsertUpdateUserToken(new UserTokenModel { user_id = ada, token_type_id = 55, token_data = Encoding.ASCII.GetBytes("face-ada-2") });
+                await Constants.LocalDatabase.ExecuteAsync("UPDATE tblUsers SET first_name = 'Bob' WHERE user_id = ?", bo);
+                Assert.True(await site.DeviceDatabase.UpdateTerminalWithExistingUsers(Site.Connection("127.0.0.1")));
+                Assert.Equal(new[] { ada + " Ada face-ada-2", bo + " Bob " }, Users(site).OrderBy(x => x));
+            }
+        }
+
+        [Fact]
+        public async Task TerminalRecordsMoveFromTemporaryToRealUserIds()
+        {
+            using (Site site = await Site.Open())
+            {
+                await site.AddDevice("127.0.0.1", 1);
+                site.DeviceDatabase.AddRecord(new DeviceRecordDTO("3") { FirstName = "Ada", Face = new Face("face-ada") });
+                // the sync gave the user added here as 3 the id 20; user 21 kept its id
+                await Constants.LocalDatabase.ExecuteAsync("INSERT INTO tblUsers (user_id, temp_user_id, first_name) VALUES (20, 3, 'Ada'), (21, 21, 'Bo')");
+                await Constants.LocalDatabase.ExecuteAsync("INSERT INTO tblUserLocations (user_id, location_id) VALUES (20, ?), (21, ?)", Site.LocationId, Site.LocationId);
+
+                await site.DeviceDatabase.UpdateDeviceUserIds(await site.Devices.GetDevices());
+                Assert.Equal(new[] { "20 Ada face-ada" }, Users(site));
+                Assert.Empty(await site.Database.GetUsersWithTempId());
+            }
+        }
+
+        private static IEnumerable<string> Users(Site site)
+        {
+            return site.DeviceDatabase.GetAllDeviceUsers(Site.Connection("127.0.0.1")).DeviceRecords.Select(x => x.Identifier + " " + x.FirstName + " " + x.FirstFingerURI);
         }
     }
 }

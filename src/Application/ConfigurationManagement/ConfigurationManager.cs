@@ -29,7 +29,7 @@ namespace Application
                 try
                 {
                     //Establish the maci connection
-                    terminalConnection.ConnectToTerminal(Constants.DEFAULT_CONNECTION_PARAMS);
+                    terminal = terminalConnection.ConnectToTerminal(Constants.DEFAULT_CONNECTION_PARAMS);
                     Constants.log.Info("Connected to terminal from config manager");
                 }
                 catch (Exception e)
