@@ -426,7 +426,7 @@ namespace Application
                         deviceDatabaseManager.AddRecord(userTemplateDetails);
                     }
                 }
-                
+                return true;
             }
             catch(Exception e)
             {
