@@ -183,7 +183,7 @@ namespace Morpho.MorphoAccess.Maci
             StatusSet status = new StatusSet();
             foreach (Record record in records.Records)
             {
-                Record user = terminal.Users.Find(x => x.GetRecordId() == record.GetRecordId());
+                Record user = terminal.User(record.GetRecordId());
                 if (user == null)
                 {
                     status.Warnings.Add(new Status(record.GetRecordId(), StatusValue.IDENTIFIER_NOT_EXISTS));

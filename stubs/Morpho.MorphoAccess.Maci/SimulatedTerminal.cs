@@ -3,7 +3,6 @@
 // does at it (enrol a face, present a face).
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Morpho.MorphoAccess.Maci
 {
@@ -71,7 +70,7 @@ namespace Morpho.MorphoAccess.Maci
         /// </summary>
         public bool EnrolFace(string userId, string template)
         {
-            Record user = Users.Find(x => x.GetRecordId() == userId);
+            Record user = User(userId);
             if (user == null)
             {
                 return false;
@@ -86,7 +85,7 @@ namespace Morpho.MorphoAccess.Maci
         /// </summary>
         public bool PresentFace(string userId, DateTime at)
         {
-            bool known = Users.Any(x => x.GetRecordId() == userId && x.GetFaceTemplate() != null);
+            bool known = User(userId)?.GetFaceTemplate() != null;
             if (known)
             {
                 AddLog(at, "LOG_ACTION_USER_CONTROL_SUCCESSFUL", "ACTION_PASS", userId);
@@ -96,6 +95,11 @@ namespace Morpho.MorphoAccess.Maci
                 AddLog(at, "LOG_ACTION_USER_CONTROL_FAILED", "ACTION_FAIL", "");
             }
             return known;
+        }
+
+        internal Record User(string userId)
+        {
+            return Users.Find(x => x.GetRecordId() == userId);
         }
 
         internal void AddLog(DateTime at, string action, string status, string userId)
