@@ -24,13 +24,13 @@ namespace Example
         {
             log4net.Config.BasicConfigurator.Configure(log4net.LogManager.GetRepository(Assembly.GetEntryAssembly()));
 
-            // A new site: the tool's data folder as its installer leaves it
+            // A new site: a local application data folder where the tool never ran
             string dataHome = Path.Combine(Path.GetTempPath(), "garvirel-example");
             if (Directory.Exists(dataHome))
             {
                 Directory.Delete(dataHome, true);
             }
-            Directory.CreateDirectory(Path.Combine(dataHome, "GarvirelIntegrationTool"));
+            Directory.CreateDirectory(dataHome);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
 
             // Stand-ins: two terminals and the backend

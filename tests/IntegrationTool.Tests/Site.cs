@@ -43,8 +43,8 @@ namespace IntegrationTool.Tests
 
         public Site()
         {
-            // The installer's part: the tool's data folder
-            Directory.CreateDirectory(Path.Combine(Folder, "GarvirelIntegrationTool"));
+            // A new PC: its local application data folder, without the tool's folder
+            Directory.CreateDirectory(Folder);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Folder);
             Constants.TERMINAL_CONNECTED = false;
             Constants.TerminalConnection = null;

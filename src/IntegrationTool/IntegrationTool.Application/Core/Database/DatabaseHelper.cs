@@ -46,6 +46,7 @@ namespace Application.Database
             string path = "";
             try
             {
+                Directory.CreateDirectory(GetLocalAppDataFolder());
                 path = System.IO.Path.Combine(GetLocalAppDataFolder(), "IntegrationToolKey.txt");
             }
             catch (FileNotFoundException fnfe)
