@@ -47,6 +47,10 @@ namespace IntegrationTool.Tests
                 Assert.False(deviceDatabase.RemoveRecord("11"));
                 Assert.Null(deviceDatabase.GetRecord("11"));
                 Assert.Equal(new[] { "12" }, deviceDatabase.GetAllDeviceUsers(Site.Connection("127.0.0.1")).DeviceRecords.Select(x => x.Identifier));
+
+                DeviceRecordResultDTO nothingOn = deviceDatabase.GetAllDeviceUsers(Site.Connection("127.0.0.98"));
+                Assert.False(nothingOn.DeviceReached);
+                Assert.Null(nothingOn.DeviceRecords);
             }
         }
 

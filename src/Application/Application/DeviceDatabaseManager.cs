@@ -590,6 +590,8 @@ namespace Application
         {
             try
             {
+                deviceRecordResult = new DeviceRecordResultDTO { DeviceReached = false, DeviceRecords = null };
+
                 if (this.EstablishTerminalConnection(connectionParams))
                 {
                     deviceRecordResult.DeviceRecords = this.GetAllUsersOnDevice();
