@@ -113,7 +113,7 @@ namespace Application
                 if (connectionDetails != null)
                 {
                     this.m_maciLogProxy = CreateLogProxy(connectionDetails);
-                    return true;
+                    return this.m_maciLogProxy != null;
                 }
             }
             catch (Exception e)
@@ -329,6 +329,8 @@ namespace Application
                             await UpdateExistingRecord(signInData, userId, logEntry);
 
                             signInData = await RetrievePreviousSignIn(Domain.Constants.DEVICE_DETAILS.location_id);
+
+                            logs = logs.Where(x => x != logEntry).ToList();
                         }
                         else
                         {
@@ -339,9 +341,9 @@ namespace Application
                     }
                 }
 
-                if (DeleteDeviceLogs(devices))
+                if (await CreateNewTimelogs(timelogs))
                 {
-                    return await CreateNewTimelogs(timelogs);
+                    return DeleteDeviceLogs(devices);
                 }
             }
             catch (Exception e)
@@ -528,12 +530,12 @@ namespace Application
                     timelogs = ProcessNonMatchingOutLogs(outDeviceLogs, timelogs);
 
                     //Save logs
-                    if (timelogs != null)
+                    if (timelogs != null && await CreateNewTimelogs(timelogs))
                     {
                         bool inDevicesDeleted = DeleteDeviceLogs(inDevices);
                         bool outDevicesDeleted = DeleteDeviceLogs(outDevices);
 
-                        if (inDevicesDeleted && outDevicesDeleted && await CreateNewTimelogs(timelogs))
+                        if (inDevicesDeleted && outDevicesDeleted)
                         {
                             return true;
                         }
@@ -619,6 +621,7 @@ namespace Application
             }
             catch (Exception e)
             {
+                Domain.Constants.log.Error("Error when updating existing timelogs->" + e.Message);
             }
             return null;
         }
@@ -888,6 +891,7 @@ namespace Application
             }
             catch (Exception e)
             {
+                Domain.Constants.log.Error("Error retrieving existing entries for user->" + e.Message);
             }
             return null;
         }

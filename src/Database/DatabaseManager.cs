@@ -170,8 +170,14 @@ namespace Application.Database
 
                 return await databaseAsync.QueryAsync<TimeLogsModel>(sql, location_id.ToString(), user_id.ToString());
             }
-            catch (SQLiteException) { }
-            catch (Exception) { }
+            catch (SQLiteException exception)
+            {
+                Constants.log.Error($"Failed to get timelog data: GetExistingTimeLogsEntriesForUser->SQLException: {exception.Message}");
+            }
+            catch (Exception ex)
+            {
+                Constants.log.Error($"Failed to get timelog data for user->{ex.Message}");
+            }
             return null;
         }
         public async Task<List<SubDeviceDirectionModel>> GetDeviceDirections()

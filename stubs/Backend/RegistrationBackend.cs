@@ -48,7 +48,7 @@ namespace Backend
                     {
                         model = JsonConvert.DeserializeObject<SyncDeviceModel>(reader.ReadToEnd());
                     }
-                    string id = model.IsEncrypted ? AESCrypt.Decrypt(model.Unique_device_id) : model.Unique_device_id;
+                    string id = (model.IsEncrypted ? AESCrypt.Decrypt(model.Unique_device_id) : model.Unique_device_id) ?? "";
                     SyncParamsDTO syncParams;
                     if (devices.TryGetValue(id, out syncParams))
                     {

@@ -138,8 +138,15 @@ namespace IntegrationTool.Tests
         {
             using (Site site = new Site())
             {
+                ConfigurationManager nothingOn = new ConfigurationManager(site.TerminalConnection);
+                Assert.Null(nothingOn.GetAllConfiguration());
+                Assert.False(nothingOn.UpdateConfiguration(new List<ConfigurationValuesDTO> { new ConfigurationValuesDTO { ConfigParameter = AntiPassback, Value = "1" } }));
+
                 SimulatedTerminal defaultTerminal = site.SwitchOn("127.0.0.1");
                 SimulatedTerminal other = site.SwitchOn("127.0.0.2");
+                // a connection that was reset is not taken for the default terminal's
+                site.TerminalConnection.ConnectToTerminal(Site.Connection("127.0.0.2"));
+                site.TerminalConnection.ResetConnection();
                 ConfigurationManager configuration = new ConfigurationManager(site.TerminalConnection);
 
                 Assert.Equal("0", configuration.GetAllConfiguration()[AntiPassback]);
@@ -151,7 +158,7 @@ namespace IntegrationTool.Tests
                 Dictionary<string, string> read = configuration.GetConfiguration(new List<string> { AntiPassback, AntiPassbackTimeout });
                 Assert.Equal(new[] { "1", "45" }, read.Values);
                 Assert.False(configuration.UpdateConfiguration(new List<ConfigurationValuesDTO> { new ConfigurationValuesDTO { ConfigParameter = "no.such.key", Value = "1" } }));
-                Assert.Empty(configuration.GetConfiguration(new List<string> { AntiPassback, "no.such.key" }));
+                Assert.Null(configuration.GetConfiguration(new List<string> { AntiPassback, "no.such.key" }));
 
                 DeviceConfigurationManagement deviceConfiguration = new DeviceConfigurationManagement(site.TerminalConnection);
                 Assert.True(deviceConfiguration.UpdateConfigurationValues(Site.Connection("127.0.0.2"), new List<ConfigurationValuesDTO> { new ConfigurationValuesDTO { ConfigParameter = AntiPassbackTimeout, Value = "90" } }));

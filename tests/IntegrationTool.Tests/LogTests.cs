@@ -15,6 +15,7 @@ namespace IntegrationTool.Tests
     public class LogTests
     {
         private static readonly DateTime Day = new DateTime(2026, 12, 7);
+        private const string FullTimeLogs = "CREATE TRIGGER no_time_logs BEFORE INSERT ON tblTimeLogs BEGIN SELECT RAISE(ABORT, 'disk full'); END";
 
         [Fact]
         public async Task AddedUsersGetIdsAndARecordOnEveryDevice()
@@ -125,6 +126,10 @@ namespace IntegrationTool.Tests
                 gate.PresentFace("2", Day.AddHours(9));
                 gate.PresentFace("2", Day.AddHours(9).AddMinutes(1));
 
+                // the time logs cannot be saved: the terminals keep their logs for the next poll
+                await Constants.LocalDatabase.ExecuteAsync(FullTimeLogs);
+                Assert.False(await site.Logs.PollDevices());
+                await Constants.LocalDatabase.ExecuteAsync("DROP TRIGGER no_time_logs");
                 Assert.True(await site.Logs.PollDevices());
                 Assert.Equal(new[]
                 {
@@ -146,6 +151,9 @@ namespace IntegrationTool.Tests
                 door.PresentFace("2", Day.AddHours(8).AddMinutes(5));
                 door.PresentFace("1", Day.AddHours(16));
 
+                await Constants.LocalDatabase.ExecuteAsync(FullTimeLogs);
+                Assert.False(await site.Logs.PollDevices());
+                await Constants.LocalDatabase.ExecuteAsync("DROP TRIGGER no_time_logs");
                 Assert.True(await site.Logs.PollDevices());
                 Assert.Equal(new[] { "1 2026-12-07 08:00:00 2026-12-07 16:00:00", "2 2026-12-07 08:05:00 " }, await TimeLogs(site));
                 Assert.Equal("Bo", (await site.Users.GetSignedInUsers()).Single().first_name);

@@ -21,7 +21,7 @@ namespace IntegrationTool.Tests
 
             Assert.NotEqual(secret, encrypted);
             Assert.Equal(secret, AESCrypt.Decrypt(encrypted));
-            Assert.Equal("", AESCrypt.Decrypt("not base64 at all!"));
+            Assert.Null(AESCrypt.Decrypt("not base64 at all!"));
         }
 
         [Fact]

@@ -12,14 +12,14 @@ namespace Application
             string encryptedData = "";
             try
             {
-                AesManaged Crypto = new AesManaged()
+                using AesManaged Crypto = new AesManaged()
                 {
                     Mode = CipherMode.CBC,
                     Padding = PaddingMode.PKCS7,
                     Key = GetGenerateKey(Constants.EncyrptionKey),
                     IV = GetGenerateIV(Constants.EncyrptionKey),
                 };
-                ICryptoTransform Encryptor = Crypto.CreateEncryptor();
+                using ICryptoTransform Encryptor = Crypto.CreateEncryptor();
                 byte[] byteData = Encoding.UTF8.GetBytes(data);
                 encryptedData = Convert.ToBase64String(Encryptor.TransformFinalBlock(byteData, 0, byteData.Length));
             }
@@ -34,18 +34,20 @@ namespace Application
             string decryptedData = "";
             try
             {
-                AesManaged Crypto = new AesManaged();
+                using AesManaged Crypto = new AesManaged();
                 Crypto.Mode = CipherMode.CBC;
                 Crypto.Padding = PaddingMode.PKCS7;
                 Crypto.Key = GetGenerateKey(Constants.EncyrptionKey);
                 Crypto.IV = GetGenerateIV(Constants.EncyrptionKey);
-                ICryptoTransform Decryptor = Crypto.CreateDecryptor();
+                using ICryptoTransform Decryptor = Crypto.CreateDecryptor();
                 byte[] decryptBytes = Convert.FromBase64String(textToDecrypt);
                 byte[] byteData = Decryptor.TransformFinalBlock(decryptBytes, 0, decryptBytes.Length);
                 decryptedData = Encoding.UTF8.GetString(byteData);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Constants.log.Error("Decrypt() -> The text could not be decrypted->" + ex.Message);
+                decryptedData = null;
             }
             return decryptedData;
         }
@@ -84,7 +86,7 @@ namespace Application
             string value = id;
 
             string query = key + value;
-            byte[] data = System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(query));
+            byte[] data = System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(query));
             StringBuilder sBuilder = new StringBuilder();
 
             for (int i = 0; i < data.Length; i++)

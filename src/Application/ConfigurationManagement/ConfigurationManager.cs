@@ -66,20 +66,26 @@ namespace Application
             }
             catch (MaciException e)
             {
+                Constants.log.Error("CreateConfigProxy() -> A MACI error occurred while creating the configuration proxy->" + e.Message);
             }
             catch (Exception e)
             {
+                Constants.log.Error("CreateConfigProxy() -> An error occurred while creating the configuration proxy->" + e.Message);
             }
         }
 
         /// <summary>
         /// Retrives all configurations.
         /// </summary>
-        /// <returns>Dictionary of saved configurations.</returns>
+        /// <returns>Dictionary of saved configurations, or null if they could not be read.</returns>
         public Dictionary<string, string> GetAllConfiguration()
         {
             Dictionary<string, string> dicConfigurations = new Dictionary<string, string>();
             Parameter[] outputParameters = null;
+            if (m_maciConfigProxy == null)
+            {
+                return null;
+            }
             IStatusSet statusSet = m_maciConfigProxy.RetrieveAllRegistryKeys(out outputParameters);
             if (statusSet.GetGlobalStatus() != StatusValue.MORPHO_OK)
             {
@@ -87,7 +93,9 @@ namespace Application
                 while (errorIterator.HasNext())
                 {
                     IStatusError error = errorIterator.Next();
+                    Constants.log.Error("GetAllConfiguration() -> " + error.GetIdentifier() + " = " + error.GetValue());
                 }
+                dicConfigurations = null;
             }
             else
             {
@@ -103,10 +111,14 @@ namespace Application
         /// Retrieves the specified configurations from the configuration settings.
         /// </summary>
         /// <param name="config">The list of configurations to retrieve.</param>
-        /// <returns>List of configurations.</returns>
+        /// <returns>List of configurations, or null if they could not be read.</returns>
         public Dictionary<string, string> GetConfiguration(List<string> config)
         {
             Dictionary<string, string> dicConfiguration = new Dictionary<string, string>();
+            if (m_maciConfigProxy == null)
+            {
+                return null;
+            }
             ParameterSet parameters = new ParameterSet();
             foreach (string configKeys in config)
             {
@@ -119,7 +131,9 @@ namespace Application
                 while (errorIterator.HasNext())
                 {
                     IStatusError error = errorIterator.Next();
+                    Constants.log.Error("GetConfiguration() -> " + error.GetIdentifier() + " = " + error.GetValue());
                 }
+                dicConfiguration = null;
             }
             else
             {
@@ -164,12 +178,15 @@ namespace Application
             }
             catch (CommunicationTimeoutException e)
             {
+                Constants.log.Error("UpdateConfiguration() -> The terminal did not answer in time->" + e.Message);
             }
             catch (MaciException e)
             {
+                Constants.log.Error("UpdateConfiguration() -> A MACI error occurred while sending the configuration->" + e.Message);
             }
             catch (Exception e)
             {
+                Constants.log.Error("UpdateConfiguration() -> An error occurred while sending the configuration->" + e.Message);
             }
             return isUpdated;
         }

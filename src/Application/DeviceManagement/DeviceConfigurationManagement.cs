@@ -103,12 +103,15 @@ namespace Application
 
             catch (CommunicationTimeoutException e)
             {
+                Constants.log.Error("UpdateConfigurationValues() -> The terminal did not answer in time->" + e.Message);
             }
             catch (MaciException e)
             {
+                Constants.log.Error("UpdateConfigurationValues() -> A MACI error occurred while sending the configuration->" + e.Message);
             }
             catch (Exception e)
             {
+                Constants.log.Error("UpdateConfigurationValues() -> An error occurred while sending the configuration->" + e.Message);
             }
             return false;
         }

@@ -62,6 +62,12 @@ namespace Application
             {
                 m_maciTerminal.Dispose();
             }
+            if (Constants.TerminalConnection == m_maciTerminal)
+            {
+                Constants.TERMINAL_CONNECTED = false;
+                Constants.TerminalConnection = null;
+                Constants.ConfigProxy = null;
+            }
             m_maciTerminal = new Terminal();
         }
         public Terminal GetTerminalConnection()
