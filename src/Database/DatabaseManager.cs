@@ -28,13 +28,13 @@ namespace Application.Database
                 {
                     macAddress = NetworkInterface.GetAllNetworkInterfaces().Where(nic => nic.OperationalStatus == OperationalStatus.Up).Select(nic => nic.GetPhysicalAddress().ToString()).FirstOrDefault();
 
-                    if (registrationService.GetIdentifier()[1] == macAddress)
+                    if (registrationService.GetIdentifier()?[1] == macAddress)
                     {
                         Constants.DEVICE_SYNC_DETAILS = new SyncParamsDTO { sync_un = registrationService.GetIdentifier()[0] };
                     }
                 }
 
-                Constants.DatabaseEncryptionKey = AESCrypt.GetEncryptionKey(Constants.DEVICE_SYNC_DETAILS.sync_un);
+                Constants.DatabaseEncryptionKey = Constants.DEVICE_SYNC_DETAILS == null ? null : AESCrypt.GetEncryptionKey(Constants.DEVICE_SYNC_DETAILS.sync_un);
 
                 if (string.IsNullOrEmpty(databasePath))
                 {
@@ -122,8 +122,14 @@ namespace Application.Database
                     " FROM tblDevices AS D LEFT JOIN tblDeviceConfig AS DC ON D.client_id = DC.client_id AND D.device_model_id = DC.device_model_id";
                 return await databaseAsync.QueryAsync<DeviceModel>(sql);
             }
-            catch (SQLiteException) { }
-            catch (Exception) { }
+            catch (SQLiteException exception)
+            {
+                Constants.log.Error($"Failed to get devices: GetAllDeviceModels->SQLException: {exception.Message}");
+            }
+            catch (Exception ex)
+            {
+                Constants.log.Error($"Failed to get devices: GetAllDeviceModels->{ex.Message}");
+            }
             return null;
         }
         public async Task<DeviceModel> GetDeviceModel()
@@ -311,8 +317,14 @@ namespace Application.Database
 
                 return (result > 0);
             }
-            catch (SQLiteException) { }
-            catch (Exception) { }
+            catch (SQLiteException exception)
+            {
+                Constants.log.Error($"Failed to add sub device: AddSubDevice->SQLException: {exception.Message}");
+            }
+            catch (Exception ex)
+            {
+                Constants.log.Error($"Failed to add sub device->{ex.Message}");
+            }
             return false;
         }
         public async Task<bool> UpdateSubDevice(SubDeviceModel device)
@@ -322,8 +334,14 @@ namespace Application.Database
                 int result = await databaseAsync.UpdateAsync(device);
                 return (result > 0);
             }
-            catch (SQLiteException) { }
-            catch (Exception) { }
+            catch (SQLiteException exception)
+            {
+                Constants.log.Error($"Failed to update sub device: UpdateSubDevice->SQLException: {exception.Message}");
+            }
+            catch (Exception ex)
+            {
+                Constants.log.Error($"Failed to update sub device->{ex.Message}");
+            }
             return false;
         }
         public async Task<bool> RemoveSubDevice(int subDeviceId)
@@ -332,9 +350,9 @@ namespace Application.Database
             {
                 string sql = "DELETE FROM tblSubDevices WHERE subdevice_id = ?";
 
-                List<SubDeviceModel> deletionList = await databaseAsync.QueryAsync<SubDeviceModel>(sql, subDeviceId.ToString());
+                int result = await databaseAsync.ExecuteAsync(sql, subDeviceId.ToString());
 
-                return (deletionList != null) ? true : false;
+                return (result > 0);
             }
             catch (SQLiteException) { }
             catch (Exception) { }
@@ -394,6 +412,10 @@ namespace Application.Database
             {
                 Constants.log.Error($"Error when getting signed in users->{ex.StackTrace}");
             }
+            catch (Exception ex)
+            {
+                Constants.log.Error($"Error when getting signed in users->{ex.Message}");
+            }
             return signedInUsers;
         }
         public async Task<int> AddUserAndGetId(UserModel userModel)
@@ -439,6 +461,25 @@ namespace Application.Database
             catch (Exception ex)
             {
                 Constants.log.Error($"Exception thrown in AddUserProject->{ex.Message} -> StackTrace->{ex.StackTrace}");
+            }
+            return false;
+        }
+        public async Task<bool> RemoveUser(int user_id)
+        {
+            try
+            {
+                string queryString = "DELETE FROM tblUsers WHERE user_id = ?";
+                int res = await databaseAsync.ExecuteAsync(queryString, user_id);
+
+                return res > 0;
+            }
+            catch (SQLiteException sqlEx)
+            {
+                Constants.log.Error($"SQLiteException when removing user in RemoveUser->{sqlEx.Message}");
+            }
+            catch (Exception ex)
+            {
+                Constants.log.Error($"Exception thrown in RemoveUser->{ex.Message}");
             }
             return false;
         }

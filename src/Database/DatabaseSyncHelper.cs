@@ -33,7 +33,10 @@ namespace Application.Database
 
                 return result;
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                Constants.log.Error("PrepareForSync() -> Exception thrown when preparing for sync->" + ex.Message);
+            }
 
             return SyncResultStatus.SYNC_ERROR;
         }

@@ -36,14 +36,21 @@ namespace IntegrationTool.Tests
                 {
                     Assert.Equal(new[] { ada + " Ada", bo + " Bo", "99 Cy" }, site.DeviceDatabase.GetAllDeviceUsers(Site.Connection(address)).DeviceRecords.Select(x => x.Identifier + " " + x.FirstName));
                 }
+
+                // the user's link to the site cannot be saved: no user is left behind
+                await Constants.LocalDatabase.ExecuteAsync("CREATE TRIGGER no_links BEFORE INSERT ON tblUserLocations BEGIN SELECT RAISE(ABORT, 'disk full'); END");
+                Assert.Equal(-1, await site.AddUser("Di", "Lane"));
+                Assert.Equal(2, await Constants.LocalDatabase.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM tblUsers"));
             }
         }
 
         [Fact]
         public async Task SignedInUsersAreThoseNotSignedOut()
         {
-            using (Site site = await Site.Open())
+            using (Site site = await Site.Open(false))
             {
+                Assert.Empty(await site.Users.GetSignedInUsers());
+                await Constants.LocalDatabase.ExecuteAsync("INSERT INTO tblDevices (device_id, location_id, is_active) VALUES (7, ?, 1)", Site.LocationId);
                 int ada = await site.AddUser("Ada", "Byrne");
                 int bo = await site.AddUser("Bo", "Kerr");
                 await site.Database.InsertTimeLog(new TimeLogsModel { location_id = Site.LocationId, user_id = ada, login_date = "2026-12-07 08:00:00" });

@@ -51,6 +51,13 @@ namespace IntegrationTool.Tests
                 Assert.True(await database.AddUserProject(userId, Site.LocationId));
                 Assert.Equal(new[] { "Byrne", "Kerr" }, (await database.GetProjectUsers(Site.LocationId)).Select(x => x.last_name).OrderBy(x => x));
                 Assert.Empty(await database.GetProjectUsers(Site.LocationId + 1));
+
+                // an identifier saved on another network adapter: the database is not opened
+                File.WriteAllText(DatabaseHelper.GetIdentifierPath(), AESCrypt.Encrypt(Site.PcId + ",0A1B2C3D4E5F"));
+                Constants.DEVICE_SYNC_DETAILS = null;
+                Constants.LocalDatabase = null;
+                new DatabaseManager(new RegistrationService());
+                Assert.Null(Constants.LocalDatabase);
             }
         }
 

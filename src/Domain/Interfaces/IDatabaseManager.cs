@@ -28,6 +28,7 @@ namespace Domain.Interfaces
         Task<List<OperativeDetailModel>> GetSignedInUsers();
         Task<int> AddUserAndGetId(UserModel userModel);
         Task<bool> AddUserProject(int user_id, int location_id);
+        Task<bool> RemoveUser(int user_id);
         Task<List<UserModel>> GetUsersWithTempId();
         Task<bool> RemoveTempUserId(string userId);
         Task<bool> InsertUpdateUserToken(UserTokenModel userToken);

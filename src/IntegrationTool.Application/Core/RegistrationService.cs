@@ -102,9 +102,9 @@ namespace Application
                             }
                         }
                     }
-                    catch(Exception)
+                    catch(Exception ex)
                     {
-                        
+                        Constants.log.Error("GetDeviceCredentials() -> The backend's answer could not be read->" + ex.Message);
                     }
                 }
             }

@@ -40,7 +40,11 @@ namespace Application
             try
             {
                 var userId = await _database.AddUserAndGetId(userModel);
-                await _database.AddUserProject(userId, location_id);
+                if (userId < 0 || !await _database.AddUserProject(userId, location_id))
+                {
+                    await _database.RemoveUser(userId);
+                    return -1;
+                }
                 await deviceManager.AddUserForEnrolment(userModel);
                 return userId;
             }

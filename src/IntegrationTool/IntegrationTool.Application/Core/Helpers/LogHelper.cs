@@ -76,7 +76,10 @@ namespace Application.Helpers
                 m_maciLogProxy.EraseLog();
                 return true;
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                Constants.log.Error("Exception when clearing logs->" + ex.Message);
+            }
             return false;
         }
     }
