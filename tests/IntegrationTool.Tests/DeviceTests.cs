@@ -79,6 +79,12 @@ namespace IntegrationTool.Tests
                 device.IPAddress = "127.0.0.2";
                 Assert.Equal("A device already exists with this IP address", (await site.Devices.UpdateDevice(device, false)).Message);
                 Assert.Equal("127.0.0.1", (await site.Devices.GetDevices())[0].IPAddress);
+
+                // a device that is switched off can still be deactivated
+                gate.SwitchOff();
+                device.IPAddress = "127.0.0.1";
+                device.is_active = false;
+                Assert.True((await site.Devices.UpdateDevice(device, false)).Success);
             }
         }
 

@@ -71,6 +71,7 @@ namespace IntegrationTool.Tests
                 await Constants.LocalDatabase.ExecuteAsync("UPDATE tblUsers SET first_name = 'Bob' WHERE user_id = ?", bo);
                 Assert.True(await site.DeviceDatabase.UpdateTerminalWithExistingUsers(Site.Connection("127.0.0.1")));
                 Assert.Equal(new[] { ada + " Ada face-ada-2", bo + " Bob " }, Users(site).OrderBy(x => x));
+                Assert.False(await site.DeviceDatabase.UpdateTerminalWithExistingUsers(Site.Connection("127.0.0.98")));
             }
         }
 
@@ -81,12 +82,14 @@ namespace IntegrationTool.Tests
             {
                 await site.AddDevice("127.0.0.1", 1);
                 site.DeviceDatabase.AddRecord(new DeviceRecordDTO("3") { FirstName = "Ada", Face = new Face("face-ada") });
-                // the sync gave the user added here as 3 the id 20; user 21 kept its id
-                await Constants.LocalDatabase.ExecuteAsync("INSERT INTO tblUsers (user_id, temp_user_id, first_name) VALUES (20, 3, 'Ada'), (21, 21, 'Bo')");
-                await Constants.LocalDatabase.ExecuteAsync("INSERT INTO tblUserLocations (user_id, location_id) VALUES (20, ?), (21, ?)", Site.LocationId, Site.LocationId);
+                // an earlier push put user 22 on the terminal, without the face enrolled as 4
+                site.DeviceDatabase.AddMultipleUserRecords(new List<DeviceRecordDTO> { new DeviceRecordDTO("4") { FirstName = "Cy", Face = new Face("face-cy") }, new DeviceRecordDTO("22") { FirstName = "Cy" } });
+                // the sync gave the users added here as 3 and 4 the ids 20 and 22; user 21 kept its id
+                await Constants.LocalDatabase.ExecuteAsync("INSERT INTO tblUsers (user_id, temp_user_id, first_name) VALUES (20, 3, 'Ada'), (21, 21, 'Bo'), (22, 4, 'Cy')");
+                await Constants.LocalDatabase.ExecuteAsync("INSERT INTO tblUserLocations (user_id, location_id) VALUES (20, ?), (21, ?), (22, ?)", Site.LocationId, Site.LocationId, Site.LocationId);
 
                 await site.DeviceDatabase.UpdateDeviceUserIds(await site.Devices.GetDevices());
-                Assert.Equal(new[] { "20 Ada face-ada" }, Users(site));
+                Assert.Equal(new[] { "20 Ada face-ada", "22 Cy ", "4 Cy face-cy" }, Users(site).OrderBy(x => x));
                 Assert.Empty(await site.Database.GetUsersWithTempId());
             }
         }

@@ -76,6 +76,7 @@ namespace Application
                 var usersWithTempIds = await _database.GetUsersWithTempId();
                 foreach (var user in usersWithTempIds)
                 {
+                    disconnectedDevice = false;
                     foreach (var device in devices)
                     {
                         var connectionParams = new ConnectionDTO()
@@ -99,14 +100,15 @@ namespace Application
                                 DeviceRecordDTO record = this.GetRecord(tempUserID);
                                 if (record != null)
                                 {
-                                    this.RemoveRecord(record.Identifier);
-
                                     record.Identifier = user.user_id.ToString();
 
                                     Face faceTemplate = new Face(record.FirstFinger.URI);
                                     record.Face = faceTemplate;
 
-                                    this.AddRecord(record);
+                                    if (this.AddRecord(record))
+                                    {
+                                        this.RemoveRecord(tempUserID);
+                                    }
                                 }
                             }
                         }
@@ -186,11 +188,17 @@ namespace Application
             try
             {
                 // recieve an updated list of users and add the new record, this will update the users already on the device
-                this.GetAllUsersOnDevice();
+                if (this.GetAllUsersOnDevice() == null)
+                {
+                    return false;
+                }
 
                 m_databaseRecordSet.Add(record);
 
-                this.UpdateTerminal();
+                if (!this.UpdateTerminal())
+                {
+                    return false;
+                }
 
                 Constants.log.Info("Added user to terminal with user ID->" + deviceRecord.Identifier);
 
@@ -226,7 +234,10 @@ namespace Application
         {
             try
             {
-                this.GetAllUsersOnDevice();
+                if (this.GetAllUsersOnDevice() == null)
+                {
+                    return false;
+                }
 
                 StringBuilder builder = new System.Text.StringBuilder();
 
@@ -239,7 +250,10 @@ namespace Application
                     builder.Append(id.Identifier + ", ");
                 }
 
-                this.UpdateTerminal();
+                if (!this.UpdateTerminal())
+                {
+                    return false;
+                }
 
                 Constants.log.Info("Added multiple records to the VisionPass terminal with ids of->" + builder.ToString());
 
@@ -275,12 +289,18 @@ namespace Application
             try
             {
                 // get the updated list from the device
-                this.GetAllUsersOnDevice();
+                if (this.GetAllUsersOnDevice() == null)
+                {
+                    return false;
+                }
 
                 m_databaseRecordSet.Remove(id);
 
                 // update the terminal
-                this.UpdateTerminal();
+                if (!this.UpdateTerminal())
+                {
+                    return false;
+                }
 
                 Constants.log.Info("Removed user from VisionPass Devices->" + id);
 
@@ -313,6 +333,10 @@ namespace Application
                 if (this.EstablishTerminalConnection(connectionParams))
                 {
                     List<DeviceRecordDTO> existingUsers = this.GetAllUsersOnDevice();
+                    if (existingUsers == null)
+                    {
+                        return false;
+                    }
                     List<DeviceRecordDTO> result = new List<DeviceRecordDTO>();
 
                     if (Constants.DEVICE_DETAILS == null)
@@ -337,6 +361,10 @@ namespace Application
                     {
                         return this.AddMultipleUserRecords(result);
                     }
+                }
+                else
+                {
+                    return false;
                 }
             }
             catch (Exception ex)
@@ -515,13 +543,18 @@ namespace Application
         /// <summary>
         /// Retrieves all users currently on the device and their fingers
         /// </summary>
-        /// <returns>All users on the device with finger data</returns>
+        /// <returns>All users on the device with finger data, or null if they could not be read</returns>
         public List<DeviceRecordDTO> GetAllUsersOnDevice()
         {
             DeviceRecordDTO deviceRecordDTO = null;
             List<DeviceRecordDTO> foundRecords = new List<DeviceRecordDTO>();
 
             string[] ids = this.RetrieveAllUserIDs();
+
+            if (ids == null)
+            {
+                return null;
+            }
 
             if (ids != null && ids.Length > 0)
             {
@@ -543,14 +576,17 @@ namespace Application
                 catch (MaciArgumentException argEx)
                 {
                     Constants.log.Error("GetAllUsersOnDevice() -> Record with identifier does not exist->" + argEx.Message);
+                    return null;
                 }
                 catch (MaciException maciEx)
                 {
                     Constants.log.Error("GetAllUsersOnDevice() -> A MACI error occurred while retrieving a record from the record set->" + maciEx.Message);
+                    return null;
                 }
                 catch (Exception ex)
                 {
                     Constants.log.Error("GetAllUsersOnDevice() -> An error occurred while retrieving a record from the record set->" + ex.Message);
+                    return null;
                 }
             }
 
@@ -572,11 +608,13 @@ namespace Application
                 {
                     m_maciDatabaseProxy = CreateDatabaseProxy(connectionDetails);
 
-                    return true;
+                    return m_maciDatabaseProxy != null;
                 }
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                Constants.log.Error("EstablishTerminalConnection() -> An error occurred while connecting to the terminal->" + ex.Message);
+            }
 
             return false;
         }
@@ -667,6 +705,7 @@ namespace Application
                     if (!first)
                     {
                         message.Append(" }");
+                        Constants.log.Info("RetrieveUsers() -> Warnings when retrieving users->" + message);
                     }
 
                     message.Clear();
@@ -691,6 +730,8 @@ namespace Application
                     if (!first)
                     {
                         message.Append(" }");
+                        Constants.log.Error("RetrieveUsers() -> Errors when retrieving users->" + message);
+                        return false;
                     }
                 }
                 else

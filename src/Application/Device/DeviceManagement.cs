@@ -76,9 +76,9 @@ namespace Application
                             subdevice_name = device.subdevice_name,
                             subdevice_description = device.subdevice_description,
                             direction_id = device.direction_id,
-                            direction = deviceDirection.direction,
+                            direction = deviceDirection?.direction,
                             subdevice_type_id = device.subdevice_type_id,
-                            subdevice_type = deviceType.subdevice_type,
+                            subdevice_type = deviceType?.subdevice_type,
                             is_active = device.is_active,
                             IPAddress = device.IPAddress,
                             PortNumber = device.PortNumber,
@@ -198,7 +198,7 @@ namespace Application
                 }
 
                 var addedDeviceUsers = await AddUserTemplates(device);
-                if (!addedDeviceUsers)
+                if (!addedDeviceUsers && device.is_active)
                 {
                     result.Success = false;
                     result.Message = "Failed when updating the device users on the device";

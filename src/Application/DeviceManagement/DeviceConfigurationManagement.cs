@@ -54,7 +54,7 @@ namespace Application
                 if (connectionDetails != null)
                 {
                     maciConfigProxy = CreateConfigProxy(connectionDetails);
-                    return true;
+                    return maciConfigProxy != null;
                 }
             }
             catch (CommunicationTimeoutException e)
