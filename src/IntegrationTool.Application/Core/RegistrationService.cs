@@ -19,9 +19,9 @@ namespace Application
 
         public RegistrationService()
         {
-            string secretKey = System.Configuration.ConfigurationManager.AppSettings.Get("BackendServicesUsername");
-            string apiUsername = System.Configuration.ConfigurationManager.AppSettings.Get("BackendServicesPassword");
-            string credentials = String.Format("{0}:{1}", secretKey, apiUsername);
+            string apiUsername = System.Configuration.ConfigurationManager.AppSettings.Get("BackendServicesUsername");
+            string apiPassword = System.Configuration.ConfigurationManager.AppSettings.Get("BackendServicesPassword");
+            string credentials = String.Format("{0}:{1}", apiUsername, apiPassword);
             string authorization = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(credentials));
             client = new HttpClient();
             client.MaxResponseContentBufferSize = 256000;
@@ -138,16 +138,16 @@ namespace Application
             try
             {
                 var path = Database.DatabaseHelper.GetIdentifierPath();
-                string[] terminalCredentials = null;
+                string[] identifierDetails = null;
                 using (StreamReader sr = File.OpenText(path))
                 {
                     string s = "";
                     if ((s = sr.ReadLine()) != null)
                     {
-                        terminalCredentials = AESCrypt.Decrypt(s).ToString().Split(',');
+                        identifierDetails = AESCrypt.Decrypt(s).Split(',');
                     }
                 }
-                return terminalCredentials;
+                return identifierDetails;
             }
             catch (Exception)
             {
