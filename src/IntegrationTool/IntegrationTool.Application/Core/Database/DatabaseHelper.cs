@@ -10,7 +10,7 @@ namespace Application.Database
         public static string GetDatabasePath()
         {
             string path = "";
-            string folderName = "IntegrationToolDB.sqlite";
+            string fileName = "IntegrationToolDB.sqlite";
             try
             {
                 string LocalAppData = GetLocalAppDataFolder();
@@ -19,7 +19,7 @@ namespace Application.Database
                     Directory.CreateDirectory(LocalAppData);
                 }
 
-                path = System.IO.Path.Combine(LocalAppData, folderName);
+                path = System.IO.Path.Combine(LocalAppData, fileName);
             }
             catch (FileNotFoundException fnfe)
             {
