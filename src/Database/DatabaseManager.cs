@@ -266,8 +266,8 @@ namespace Application.Database
             try
             {
                 string sql = "SELECT * FROM tblSubDeviceDirections WHERE direction_id = ?";
-                List<SubDeviceDirectionModel> deviceDirecitons = await databaseAsync.QueryAsync<SubDeviceDirectionModel>(sql, directionId.ToString());
-                return deviceDirecitons.Count > 0 ? deviceDirecitons[0] : null;
+                List<SubDeviceDirectionModel> deviceDirections = await databaseAsync.QueryAsync<SubDeviceDirectionModel>(sql, directionId.ToString());
+                return deviceDirections.Count > 0 ? deviceDirections[0] : null;
             }
             catch (SQLiteException) { }
             catch (Exception) { }
@@ -277,7 +277,7 @@ namespace Application.Database
         {
             try
             {
-                DeviceModel t_device = await GetDeviceModel();
+                DeviceModel deviceModel = await GetDeviceModel();
 
                 string sql;
                 List<SubDeviceModel> devices = new List<SubDeviceModel>();
@@ -285,12 +285,12 @@ namespace Application.Database
                 if (addDevice)
                 {
                     sql = "SELECT * FROM tblSubDevices WHERE IPAddress = ? AND device_id = ?";
-                    devices = await databaseAsync.QueryAsync<SubDeviceModel>(sql, device.IPAddress, t_device.device_id.ToString());
+                    devices = await databaseAsync.QueryAsync<SubDeviceModel>(sql, device.IPAddress, deviceModel.device_id.ToString());
                 }
                 else
                 {
                     sql = "SELECT * FROM tblSubDevices WHERE IPAddress = ? AND subdevice_id <> ? AND device_id = ?";
-                    devices = await databaseAsync.QueryAsync<SubDeviceModel>(sql, device.IPAddress, device.subdevice_id.ToString(), t_device.device_id.ToString());
+                    devices = await databaseAsync.QueryAsync<SubDeviceModel>(sql, device.IPAddress, device.subdevice_id.ToString(), deviceModel.device_id.ToString());
                 }
 
                 return (devices.Count > 0) ? false : true;
@@ -368,7 +368,7 @@ namespace Application.Database
                     " LEFT JOIN [tblUserLocations] ON [tblUsers].[user_id] = [tblUserLocations].[user_id]" +
                     "WHERE [token_type_id] = 55 AND [token_data] IS NOT NULL AND [location_id] = ?";
 
-                return await databaseAsync.QueryAsync<ExistingUserTokenDTO>(sql, location_id.ToString()); ;
+                return await databaseAsync.QueryAsync<ExistingUserTokenDTO>(sql, location_id.ToString());
             }
             catch (SQLiteException exception)
             {
