@@ -102,8 +102,7 @@ namespace Application
                                 {
                                     record.Identifier = user.user_id.ToString();
 
-                                    Face faceTemplate = new Face(record.FirstFinger.URI);
-                                    record.Face = faceTemplate;
+                                    record.Face = new Face(record.FirstFinger.URI);
 
                                     if (this.AddRecord(record))
                                     {
@@ -137,7 +136,7 @@ namespace Application
         /// <returns></returns>
         public DeviceRecordDTO GetRecord(string id)
         {
-            DeviceRecordDTO device = null;
+            DeviceRecordDTO deviceRecord = null;
 
             try
             {
@@ -146,7 +145,7 @@ namespace Application
 
                 using (Record record = m_databaseRecordSet.GetRecord(id))
                 {
-                    device = DeviceRecordDTO.FromMaciRecord(record);
+                    deviceRecord = DeviceRecordDTO.FromMaciRecord(record);
                 }
             }
             catch (MaciArgumentException)
@@ -162,7 +161,7 @@ namespace Application
                 Constants.log.Error($"GetRecord({id}) -> An error occured whilst retrieving a record from the record set->" + ex.Message);
             }
 
-            return device;
+            return deviceRecord;
         }
 
         /// <summary>
@@ -241,13 +240,13 @@ namespace Application
 
                 StringBuilder builder = new System.Text.StringBuilder();
 
-                foreach (var id in records)
+                foreach (var deviceRecord in records)
                 {
-                    Record record = id.ToMaciRecord();
+                    Record record = deviceRecord.ToMaciRecord();
 
                     m_databaseRecordSet.Add(record);
 
-                    builder.Append(id.Identifier + ", ");
+                    builder.Append(deviceRecord.Identifier + ", ");
                 }
 
                 if (!this.UpdateTerminal())
@@ -412,8 +411,7 @@ namespace Application
                         this.RemoveRecord(record.Identifier);
 
                         record.Identifier = userToken.user_id.ToString();
-                        Face faceTemplate = new Face(userToken.token_data);
-                        record.Face = faceTemplate;
+                        record.Face = new Face(userToken.token_data);
                         record.FirstName = userToken.first_name;
                         record.LastName = userToken.last_name;
 
