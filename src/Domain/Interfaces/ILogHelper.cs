@@ -6,7 +6,7 @@ namespace Domain.Interfaces
 {
     public interface ILogHelper
     {
-        List<LocalLogEntry> RetrieveLogs(LocalLogFilterCriteria filter, int device_id, ILogProxy m_maciLogProxy);
-        bool ClearLogs(ILogProxy m_maciLogProxy);
+        List<LocalLogEntry> RetrieveLogs(LocalLogFilterCriteria filter, int device_id, ILogProxy maciLogProxy);
+        bool ClearLogs(ILogProxy maciLogProxy);
     }
 }

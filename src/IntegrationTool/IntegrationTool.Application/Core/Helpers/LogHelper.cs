@@ -9,15 +9,15 @@ namespace Application.Helpers
 {
     public class LogHelper : ILogHelper
     {
-        public List<LocalLogEntry> RetrieveLogs(LocalLogFilterCriteria filter, int device_id, ILogProxy m_maciLogProxy)
+        public List<LocalLogEntry> RetrieveLogs(LocalLogFilterCriteria filter, int device_id, ILogProxy maciLogProxy)
         {
             List<LocalLogEntry> logItems = new List<LocalLogEntry>();
             try
             {
                 using (ICriteria legacyCriteria = filter.ToLegacyCriteria())
                 {
-                    string[] wantedFields = m_maciLogProxy.GetAvailableLogFields();
-                    using (ILogInterpreter logInterpreter = m_maciLogProxy.RetrieveLogs(legacyCriteria as Criteria, wantedFields))
+                    string[] wantedFields = maciLogProxy.GetAvailableLogFields();
+                    using (ILogInterpreter logInterpreter = maciLogProxy.RetrieveLogs(legacyCriteria as Criteria, wantedFields))
                     {
                         using (ILogIterator logIterator = logInterpreter.Iterator())
                         {
@@ -56,9 +56,9 @@ namespace Application.Helpers
                     }
                 }
             }
-            catch (MaciException MaciException)
+            catch (MaciException maciException)
             {
-                Constants.log.Error("Exception in MACI process: " + MaciException.Message);
+                Constants.log.Error("Exception in MACI process: " + maciException.Message);
             }
             catch (Exception ex)
             {
@@ -69,11 +69,11 @@ namespace Application.Helpers
             return logItems;
         }
 
-        public bool ClearLogs(ILogProxy m_maciLogProxy)
+        public bool ClearLogs(ILogProxy maciLogProxy)
         {
             try
             {
-                m_maciLogProxy.EraseLog();
+                maciLogProxy.EraseLog();
                 return true;
             }
             catch (Exception ex)
