@@ -15,7 +15,7 @@ namespace Domain
         /// <summary>
         /// Secret shared with the backend for the AES encryption of identifiers and credentials.
         /// </summary>
-        public const string EncyrptionKey = "Garvirel-IntegrationTool-AES-Key";
+        public const string EncryptionKey = "Garvirel-IntegrationTool-AES-Key";
 
         /// <summary>
         /// Base address of the backend services, ending in '/'.

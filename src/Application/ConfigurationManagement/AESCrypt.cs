@@ -16,8 +16,8 @@ namespace Application
                 {
                     Mode = CipherMode.CBC,
                     Padding = PaddingMode.PKCS7,
-                    Key = GetGenerateKey(Constants.EncyrptionKey),
-                    IV = GetGenerateIV(Constants.EncyrptionKey),
+                    Key = GetGenerateKey(Constants.EncryptionKey),
+                    IV = GetGenerateIV(Constants.EncryptionKey),
                 };
                 using ICryptoTransform Encryptor = Crypto.CreateEncryptor();
                 byte[] byteData = Encoding.UTF8.GetBytes(data);
@@ -37,8 +37,8 @@ namespace Application
                 using AesManaged Crypto = new AesManaged();
                 Crypto.Mode = CipherMode.CBC;
                 Crypto.Padding = PaddingMode.PKCS7;
-                Crypto.Key = GetGenerateKey(Constants.EncyrptionKey);
-                Crypto.IV = GetGenerateIV(Constants.EncyrptionKey);
+                Crypto.Key = GetGenerateKey(Constants.EncryptionKey);
+                Crypto.IV = GetGenerateIV(Constants.EncryptionKey);
                 using ICryptoTransform Decryptor = Crypto.CreateDecryptor();
                 byte[] decryptBytes = Convert.FromBase64String(textToDecrypt);
                 byte[] byteData = Decryptor.TransformFinalBlock(decryptBytes, 0, decryptBytes.Length);
