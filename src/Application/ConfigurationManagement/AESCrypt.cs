@@ -83,9 +83,8 @@ namespace Application
         public static string GetEncryptionKey(string id)
         {
             string key = "SOLDARIX";
-            string value = id;
 
-            string query = key + value;
+            string query = key + id;
             byte[] data = System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(query));
             StringBuilder sBuilder = new StringBuilder();
 
