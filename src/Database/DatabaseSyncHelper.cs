@@ -85,7 +85,7 @@ namespace Application.Database
                 }
                 else if (phase == 4)
                 {
-                    int currentPercentage = (int)((float)((double)bytesSoFar / (double)bytesTotal) * 100);
+                    int currentPercentage = (int)((float)((double)bytesSoFar / bytesTotal) * 100);
                     Constants.log.Info("Data Sync - Downloading - " + currentPercentage + "%");
                 }
                 else if (phase == 5)
